@@ -40,7 +40,7 @@ public sealed class LicenceManager : INotifyPropertyChanged
     public const string PriceLabel = "£4.99";
 
     // Public licence API only — no secret is embedded, no private endpoint exists.
-    private const string Api = "https://api.lemonsqueezy.com/v1/licenses/";
+    private static string Api => System.Environment.GetEnvironmentVariable("RUNTIME_LICENCE_API") ?? "https://api.lemonsqueezy.com/v1/licenses/";
     private const double RecheckInterval = 24 * 3600.0;
 
     private static readonly HttpClient Http = MakeClient();

@@ -17,7 +17,7 @@ public static class UpdateChecker
 {
     public const string AppName = "Audio Total Runtime";
 
-    public static readonly Uri ManifestUrl = new(
+    public static Uri ManifestUrl => new(Environment.GetEnvironmentVariable("RUNTIME_UPDATE_MANIFEST") ??
         "https://updates.example/audio-total-runtime-windows.json");
 
     static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(15) };
