@@ -28,7 +28,11 @@ static class TestSetup
     {
         Directory.CreateDirectory(Path.GetDirectoryName(StateFile)!);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(ConfigHome, recursive: true);
+        // A failed clean-up at exit must not turn a green run into a crashed test host.
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            try { Directory.Delete(ConfigHome, recursive: true); } catch (IOException) { }
+        };
     }
 
     static readonly Lazy<(string Prefix, string Folder)> server = new(() =>
