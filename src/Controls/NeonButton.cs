@@ -81,4 +81,10 @@ public class NeonButton : Button
 }
 
 /// Same chrome as NeonButton with a slightly softer line.
-public sealed class NeonPill : NeonButton { }
+public sealed class NeonPill : NeonButton
+{
+    /// A pill left at the default tint never runs OnTintChanged, so its default line is the
+    /// pill's own 0.45 too.
+    static NeonPill() => LineBrushProperty.OverrideMetadata(typeof(NeonPill),
+        new PropertyMetadata(Neon.Solid(Neon.Violet, 0.45)));
+}
