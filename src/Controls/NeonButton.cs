@@ -74,7 +74,7 @@ public class NeonButton : Button
         var b = (NeonButton)d;
         var tint = (Color)e.NewValue;
         b.TintBrush = Neon.Solid(tint);
-        b.FillBrush = Neon.Solid(tint, b is NeonPill ? 0.1 : 0.1);
+        b.FillBrush = Neon.Solid(tint, 0.1);
         // A pill's line is 0.45 of the tint and a button's line is 0.5.
         b.LineBrush = Neon.Solid(tint, b is NeonPill ? 0.45 : 0.5);
     }
