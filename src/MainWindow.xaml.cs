@@ -235,8 +235,8 @@ public partial class MainWindow : Window
         DeactivateButton.IsEnabled = !m.Activating;
 
         TrialLine.Text = m.CanRun
-            ? $"{m.TrialRunsLeft} of {5} free measurements left"
-            : $"Your {5} free measurements are used up.";
+            ? $"{m.TrialRunsLeft} of {LicenceManager.TrialRunLimit} free measurements left"
+            : $"Your {LicenceManager.TrialRunLimit} free measurements are used up.";
         TrialLine.Foreground = Neon.Solid(m.CanRun ? Neon.InkDim : Neon.Alert);
         ActivateButton.Text = m.Activating ? "ACTIVATING…" : "ACTIVATE";
         ActivateButton.IsEnabled = !m.Activating;
