@@ -96,7 +96,7 @@ public sealed class LicenceManager : INotifyPropertyChanged
     public bool CanRun => IsLicensed || TrialRunsLeft > 0;
 
     /// <summary>
-    /// The key as it is shown back — never the whole of it, so a screenshot or window share of the player never carries a live key. Computed rather than
+    /// The key as it is shown back — never the whole of it, so a screenshot or window share never carries a live key. Computed rather than
     /// stored so the shape is never persisted worse than the key itself (a mask
     /// persisted first would come back to screen as the mask for good).
     /// </summary>
