@@ -95,7 +95,7 @@ public partial class App
     }
 
     /// <summary>
-    /// Receives later launches. Runs on the dispatcher via Invoke so playback
+    /// Receives later launches. Runs on the dispatcher via Invoke so the scan
     /// starts from the UI thread, exactly as a command line launch does. A
     /// later launch connects, writes its paths line by line and closes.
     /// </summary>
@@ -142,8 +142,8 @@ public partial class App
                 Environment.SpecialFolder.ApplicationData), "Audio Total Runtime");
             Directory.CreateDirectory(dir);
             string log = Path.Combine(dir, "crash.log");
-            string day = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            File.AppendAllText(log, $"{day} {UpdateChecker.CurrentVersion}\n{ex}\n\n");
+            string stamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            File.AppendAllText(log, $"{stamp} {UpdateChecker.CurrentVersion}\n{ex}\n\n");
         }
         catch { }
     }
