@@ -54,7 +54,7 @@ public sealed class GlowText : Grid
         HorizontalAlignment = HorizontalAlignment.Center;
         foreach (var t in new TrackedText[] { _glow, _face })
         {
-            t.FontWeight = System.Windows.FontWeights.Bold;
+            t.FontWeight = FontWeights.Bold;
             t.HorizontalAlignment = HorizontalAlignment.Center;
             t.VerticalAlignment = VerticalAlignment.Center;
         }
@@ -75,7 +75,7 @@ public sealed class GlowText : Grid
         // Letter spacing is 3% of size, e.g. 44 gives 1.32.
         _glow.Tracking = _face.Tracking = Size * 0.03;
         // A size of 44 gives a blur radius of about 14.1.
-        _blur.Radius = Size * 0.32;   // mirrors the ~8px halo at the 24px knob font
+        _blur.Radius = Size * 0.32;   // about an 8px halo at a 24px font
     }
 
     void ApplyTint() => _glow.Foreground = Neon.Solid(Tint);
