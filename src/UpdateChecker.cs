@@ -146,10 +146,10 @@ public static class UpdateChecker
 
     static UpdateOutcome Offer(Release r)
     {
-        var notes = $"You have {CurrentVersion}. Version {r.Version} is available.";
-        if (!string.IsNullOrEmpty(r.Notes)) notes += "\n\n" + r.Notes;
+        var body = $"You have {CurrentVersion}. Version {r.Version} is available.";
+        if (!string.IsNullOrEmpty(r.Notes)) body += "\n\n" + r.Notes;
         return new UpdateOutcome(UpdateKind.Available,
-            $"Audio Total Runtime {r.Version} is available", notes, r.Url);
+            $"Audio Total Runtime {r.Version} is available", body, r.Url);
     }
 
     static double Now() => (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
